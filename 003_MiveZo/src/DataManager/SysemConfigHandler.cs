@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using System.IO;
 using MiveZo.Data;
 using MiveZo.Data.Config;
+using MiveZo.Util;
 
 namespace MiveZo.DataManager
 {
@@ -22,6 +23,25 @@ namespace MiveZo.DataManager
             sourceString = sourceString.Replace("{registryPath}", config.RegistryPath);
             return sourceString;
         }
+        /// <summary>
+        /// Loads the config file and resolves the placeholders of its paths, or gives the default
+        /// config when there is no such file.
+        /// </summary>
+        public SystemConfig LoadConfig(string path)
+        {
+            SystemConfig config = XmlUtility.LoadFromXml<SystemConfig>(path);
+            if (config == null)
+            {
+                return CreateDefaultConfig();
+            }
+            config.AppShareDirectory = Resolve(config.AppShareDirectory, config);
+            config.RegistryPath = Resolve(config.RegistryPath, config);
+            config.InstallConfigPath = Resolve(config.InstallConfigPath, config);
+            config.DownloadConfigPath = Resolve(config.DownloadConfigPath, config);
+            config.CacheDirectory = Resolve(config.CacheDirectory, config);
+            return config;
+        }
+
         public SystemConfig CreateDefaultConfig()
         {
             SystemConfig config = new SystemConfig();

@@ -1,0 +1,9 @@
+using System;
+
+namespace MiveZo.Data.Config
+{
+    [Serializable]
+    public class InstallProductConfig : ProductBase
+    {
+    }
+}
