@@ -164,7 +164,7 @@ namespace MiveZo.Moudle.Update
 
                     this.m_notifyIcon.Visible = true;
                     this.m_processForm.Hide();
-                    if (this.m_updateManager.CurrentState != ExecutingState.Installing)
+                    if (this.m_updateManager.CurrentState != ExecutingState.Install)
                     {
                       if(this.m_background)
                       {
@@ -296,7 +296,7 @@ namespace MiveZo.Moudle.Update
 
         void m_timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            if (this.m_updateManager.CurrentState == ExecutingState.Installing)
+            if (this.m_updateManager.CurrentState == ExecutingState.Install)
             {
                 // Timer events fire on a pool thread, so the form has to be shown through Invoke.
                 this.m_processForm.Invoke(new ThreadStart(

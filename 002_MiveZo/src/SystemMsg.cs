@@ -1,0 +1,7 @@
+namespace MiveZo
+{
+    internal class SystemMsg
+    {
+        public const string AppTitle = "MiveZo Update";
+    }
+}
