@@ -136,6 +136,22 @@ namespace MiveZo.Tests
         }
 
         [Fact]
+        public void FailedDownloadIsReportedAndNotInstalled()
+        {
+            AutoUpdateManager manager = CheckedManager();
+            File.Delete(Path.Combine(m_server.ServerFolder, "SampleSetup.exe"));
+            InvokeResult failed = null;
+            manager.DownloadProcessChanged += result => { };
+            manager.DownloadPackageFailed += result => failed = result;
+
+            manager.Download(manager.CheckResult.UpdateProducts.ToArray(), false, false);
+
+            Assert.True(failed.Failed);
+            Assert.False(Assert.Single(new ConfigManager(SystemConfig.Current).LoadDownloadConfig()).IsCompleted);
+            Assert.False(File.Exists(CachePath("installed.log")));
+        }
+
+        [Fact]
         public void AbortStopsDownload()
         {
             File.WriteAllBytes(Path.Combine(m_server.ServerFolder, "SampleSetup.exe"), new byte[20 * 1024 * 1024]);
