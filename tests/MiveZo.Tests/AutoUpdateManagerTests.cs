@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using MiveZo.Data;
 using MiveZo.Data.Config;
 using MiveZo.DataManager;
@@ -98,7 +101,6 @@ namespace MiveZo.Tests
         {
             AutoUpdateManager first = CheckedManager();
             first.AutoInstall = false;
-            first.DownloadProcessChanged += result => { };
             first.Download(first.CheckResult.UpdateProducts.ToArray(), false, false);
             DateTime saved = new DateTime(2020, 1, 1);
             File.SetLastWriteTime(CachePath("SampleSetup.exe"), saved);
@@ -114,6 +116,26 @@ namespace MiveZo.Tests
             Assert.True(last.IsCompleted);
             Assert.Equal(saved, File.GetLastWriteTime(CachePath("SampleSetup.exe")));
             Assert.False(File.Exists(CachePath("installed.log")));
+        }
+
+        [Fact]
+        public void InstallFromFileRunsDownloadedPackageAndReportsAMissingOne()
+        {
+            AutoUpdateManager first = CheckedManager();
+            first.AutoInstall = false;
+            first.Download(first.CheckResult.UpdateProducts.ToArray(), false, false);
+            AutoUpdateManager manager = CheckedManager();
+            ManualResetEvent installed = new ManualResetEvent(false), reported = new ManualResetEvent(false);
+            manager.InstallProductCompleted += product => installed.Set();
+            manager.DownloadExceptioned += ex => reported.Set();
+
+            manager.InstallFromFile();
+            Assert.True(installed.WaitOne(30000));
+            Assert.True(File.Exists(CachePath("installed.log")));
+
+            File.Delete(CachePath("SampleSetup.exe"));
+            manager.InstallFromFile();
+            Assert.True(reported.WaitOne(30000));
         }
 
         [Fact]
@@ -141,7 +163,6 @@ namespace MiveZo.Tests
             AutoUpdateManager manager = CheckedManager();
             File.Delete(Path.Combine(m_server.ServerFolder, "SampleSetup.exe"));
             InvokeResult failed = null;
-            manager.DownloadProcessChanged += result => { };
             manager.DownloadPackageFailed += result => failed = result;
 
             manager.Download(manager.CheckResult.UpdateProducts.ToArray(), false, false);
@@ -167,6 +188,24 @@ namespace MiveZo.Tests
             Assert.True(aborted);
             Assert.False(downloaded);
             Assert.True(new FileInfo(CachePath("SampleSetup.exe")).Length < 20 * 1024 * 1024);
+        }
+
+        [Fact]
+        public void AbortStopsAsyncCheck()
+        {
+            TcpListener silentServer = new TcpListener(IPAddress.Loopback, 0);
+            silentServer.Start();
+            SystemConfig.Current.ServerAddress = "http://127.0.0.1:" + ((IPEndPoint)silentServer.LocalEndpoint).Port + "/";
+            AutoUpdateManager manager = new AutoUpdateManager(SystemConfig.Current.ProductId);
+            bool aborted = false;
+            manager.AbortCompleted += (sender, e) => aborted = true;
+            manager.CheckUpdate(true);
+            Thread.Sleep(500);
+
+            manager.Abort();
+
+            Assert.True(aborted);
+            silentServer.Stop();
         }
     }
 }

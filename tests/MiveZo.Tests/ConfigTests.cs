@@ -3,6 +3,7 @@ using System.IO;
 using MiveZo.Data;
 using MiveZo.Data.Config;
 using MiveZo.DataManager;
+using MiveZo.Util;
 using Xunit;
 
 namespace MiveZo.Tests
@@ -47,6 +48,15 @@ namespace MiveZo.Tests
             {
                 Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(config.RegistryPath);
             }
+        }
+
+        [Fact]
+        public void ToXmlOfAConfigWithOnlyDefaultsReadsBack()
+        {
+            InstallProductConfig config = XmlUtility.FromXml<InstallProductConfig>(XmlUtility.ToXml(new InstallProductConfig()));
+
+            Assert.NotNull(config);
+            Assert.Null(config.Id);
         }
 
         [Fact]

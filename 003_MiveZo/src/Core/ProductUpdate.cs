@@ -51,11 +51,6 @@ namespace MiveZo.Core
             return products;
         }
 
-        public void Download(Product product, bool resume)
-        {
-            Download(product, resume, null);
-        }
-
         /// <summary>
         /// Saves the package into the cache directory. The last report, once the file is closed,
         /// is the completed one.

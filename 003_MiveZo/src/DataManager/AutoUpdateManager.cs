@@ -198,7 +198,10 @@ namespace MiveZo.DataManager
             {
                 ThreadPool.QueueUserWorkItem(delegate(Object state)
                 {
-                    m_workThreads.Add(Thread.CurrentThread);
+                    lock (m_workThreads)
+                    {
+                        m_workThreads.Add(Thread.CurrentThread);
+                    }
                     CheckUpdate();
                 });
             }
@@ -291,7 +294,10 @@ namespace MiveZo.DataManager
                     }
                 }
                 SetExecutingState(ExecutingState.CheckUpdateCompleted);
-                m_workThreads.Remove(Thread.CurrentThread);
+                lock (m_workThreads)
+                {
+                    m_workThreads.Remove(Thread.CurrentThread);
+                }
                 if (m_checkUpdateCompleted != null)
                 {
                     m_checkUpdateCompleted(m_checkResult);
@@ -300,7 +306,10 @@ namespace MiveZo.DataManager
             catch (Exception e)
             {
                 SetExecutingState(ExecutingState.CheckUpdateFailed);
-                m_workThreads.Remove(Thread.CurrentThread);
+                lock (m_workThreads)
+                {
+                    m_workThreads.Remove(Thread.CurrentThread);
+                }
                 if (m_checkExceptioned != null && !m_update.IsAbort)
                 {
                     m_checkExceptioned(e);
@@ -312,9 +321,19 @@ namespace MiveZo.DataManager
         {
             ThreadPool.QueueUserWorkItem(delegate(Object state)
             {
-                foreach (Product product in m_checkResult.UnInstallProductList)
+                try
                 {
-                    Install(product);
+                    foreach (Product product in m_checkResult.UnInstallProductList)
+                    {
+                        Install(product);
+                    }
+                }
+                catch (Exception e)
+                {
+                    if (m_downloadExceptioned != null)
+                    {
+                        m_downloadExceptioned(e);
+                    }
                 }
             });
         }
@@ -339,7 +358,11 @@ namespace MiveZo.DataManager
                 {
                     m_startInstallProduct(product);
                 }
-                process.WaitForExit();//wait for the end of that process to keep the current thread alive.
+                if (process != null)//null when the file is handed to a process that is already running.
+                {
+                    process.WaitForExit();//wait for the end of that process to keep the current thread alive.
+                    process.Dispose();
+                }
                 SetExecutingState(ExecutingState.InstallCompleted);
                 if (m_installProductCompleted != null)
                 {
@@ -393,7 +416,12 @@ namespace MiveZo.DataManager
         public void Abort()
         {
             m_update.Abort();
-            foreach (Thread thread in m_workThreads)
+            Thread[] threads;
+            lock (m_workThreads)
+            {
+                threads = m_workThreads.ToArray();
+            }
+            foreach (Thread thread in threads)
             {
                 try
                 {
@@ -404,7 +432,10 @@ namespace MiveZo.DataManager
                     //ignore the exception
                 }
             }
-            m_workThreads.Clear();//delete the thread in the collection
+            lock (m_workThreads)
+            {
+                m_workThreads.Clear();//delete the thread in the collection
+            }
             if (m_abortCompleted != null)
             {
                 m_abortCompleted(this, EventArgs.Empty);
@@ -448,16 +479,9 @@ namespace MiveZo.DataManager
                     SetExecutingState(ExecutingState.Download);
                     if (!m_checkResult.UnInstallProductList.Contains(product))
                     {
-                        if (m_downloadProcessChanged != null)
-                        {
-                            m_update.Download(product, resume, new ProcessHandler(OnProcessChanged));
-                        }
-                        else
-                        {
-                            m_update.Download(product, resume);
-                        }
+                        m_update.Download(product, resume, new ProcessHandler(OnProcessChanged));
                     }
-                    else if (m_downloadProcessChanged != null)
+                    else
                     {
                         InvokeResult result = new InvokeResult(product, product.PackageSize, product.PackageSize);
                         OnProcessChanged(result);
@@ -488,7 +512,10 @@ namespace MiveZo.DataManager
                 result.Message = string.Format("Downloading {0}... The progress is: {1}/{2}.",
                     product.PackageName, FileUtility.CountSize(result.Process), product.PackageSizeString);
             }
-            m_downloadProcessChanged(result);
+            if (m_downloadProcessChanged != null)
+            {
+                m_downloadProcessChanged(result);
+            }
             if (result.IsCompleted)
             {
                 SetExecutingState(ExecutingState.DownloadCompleted);

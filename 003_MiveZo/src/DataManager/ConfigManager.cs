@@ -54,16 +54,12 @@ namespace MiveZo.DataManager
             }
             else if (media == StorageMedia.Registry)
             {
-                string parentKeyName = m_config.RegistryPath + @"\" + keyName;
-                if (RegistryUtility.GetLocalMachineSubKey(parentKeyName) != null)
+                foreach (RegistryKey key in RegistryUtility.GetLocalMachineSubKeys(m_config.RegistryPath + @"\" + keyName))
                 {
-                    foreach (RegistryKey key in RegistryUtility.GetLocalMachineSubKeys(parentKeyName))
+                    byte[] value = RegistryUtility.ReadSubKeyValue(key, VALUE_NAME) as byte[];
+                    if (value != null)
                     {
-                        byte[] value = RegistryUtility.ReadSubKeyValue(key, VALUE_NAME) as byte[];
-                        if (value != null)
-                        {
-                            configs.Add(XmlUtility.FromXml<T>(Encoding.UTF8.GetString(value)));
-                        }
+                        configs.Add(XmlUtility.FromXml<T>(Encoding.UTF8.GetString(value)));
                     }
                 }
             }

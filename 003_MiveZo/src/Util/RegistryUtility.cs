@@ -7,24 +7,34 @@ namespace MiveZo.Util
         public static RegistryKey[] GetLocalMachineSubKeys(string parentKeyName)
         {
             RegistryKey parentKey = Registry.LocalMachine.OpenSubKey(parentKeyName);
+            if (parentKey == null)
+            {
+                return new RegistryKey[0];
+            }
             string[] names = parentKey.GetSubKeyNames();
             RegistryKey[] subKeys = new RegistryKey[names.Length];
             for (int i = 0; i < names.Length; i++)
             {
                 subKeys[i] = parentKey.OpenSubKey(names[i], RegistryKeyPermissionCheck.ReadWriteSubTree);
             }
+            parentKey.Close();
             return subKeys;
         }
 
         public static RegistryKey[] GetCurrentUserSubKeys(string parentKeyName)
         {
             RegistryKey parentKey = Registry.CurrentUser.OpenSubKey(parentKeyName);
+            if (parentKey == null)
+            {
+                return new RegistryKey[0];
+            }
             string[] names = parentKey.GetSubKeyNames();
             RegistryKey[] subKeys = new RegistryKey[names.Length];
             for (int i = 0; i < names.Length; i++)
             {
                 subKeys[i] = parentKey.OpenSubKey(names[i], RegistryKeyPermissionCheck.ReadWriteSubTree);
             }
+            parentKey.Close();
             return subKeys;
         }
         public static RegistryKey GetLocalMachineSubKey(string keyName)

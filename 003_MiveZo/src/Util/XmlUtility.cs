@@ -23,9 +23,9 @@ namespace MiveZo.Util
                 // Drops the XML declaration so the string can be embedded in other XML.
                 text = Regex.Replace(text, @"<\?.*?\?>", "", RegexOptions.Singleline);
                 // Strips the root element's attributes, such as the namespace declarations,
-                // leaving a bare "<TypeName>" tag.
-                text = Regex.Replace(text, string.Format(@"<{0}\s.+?>"
-                    , objType.Name), string.Format(@"<{0}>", objType.Name));
+                // leaving a bare "<TypeName>" tag, or "<TypeName/>" when the root is empty.
+                text = Regex.Replace(text, string.Format(@"<{0}\s.+?(/?)>"
+                    , objType.Name), string.Format(@"<{0}$1>", objType.Name));
                 return text.Trim();
             }
         }
@@ -58,7 +58,7 @@ namespace MiveZo.Util
                 if (File.Exists(savePath))
                 {
                     XmlSerializer xmlSer = new XmlSerializer(typeof(T));
-                    using (FileStream fs = new FileStream(savePath, FileMode.Open))
+                    using (FileStream fs = new FileStream(savePath, FileMode.Open, FileAccess.Read))
                     {
                         obj = xmlSer.Deserialize(fs) as T;
                     }

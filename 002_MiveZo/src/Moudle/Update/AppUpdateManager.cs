@@ -95,6 +95,7 @@ namespace MiveZo.Moudle.Update
                     if (isInstall)
                     {
                         process.Kill();
+                        process.WaitForExit();
                     }
 
                 }
@@ -108,9 +109,13 @@ namespace MiveZo.Moudle.Update
                     string appPath = GetCacheFilePath(product.PackageName);
                     Process p = System.Diagnostics.Process.Start(appPath);
                     // Waits until the installer is ready for input before this application exits.
-                    p.WaitForInputIdle();
+                    if (p != null)
+                    {
+                        p.WaitForInputIdle();
+                    }
 
-                    Application.Exit();
+                    // Run on the window thread: exiting from a worker thread can hang in the tray icon.
+                    this.m_processForm.Invoke(new ThreadStart(Application.Exit));
 
                     return;
                 }
