@@ -5,7 +5,6 @@ using System.Text;
 using MiveZo.Data;
 using System.IO;
 using System.Net;
-using System.Threading;
 using MiveZo.Data.WebRequest;
 
 namespace MiveZo.Util
@@ -56,8 +55,7 @@ namespace MiveZo.Util
                 }
             }
             
-            HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-            return response;
+            return request.GetResponse() as HttpWebResponse;
         }
 
         /// <summary>
@@ -80,7 +78,7 @@ namespace MiveZo.Util
                 {
 
                     byte[] buffer = new byte[BUFFER_SIZE];
-                    List<byte> byetList = new List<byte>();
+                    List<byte> byteList = new List<byte>();
                     if (callBack != null)
                     {
                         // First report fires once headers arrive, before any body bytes.
@@ -93,7 +91,7 @@ namespace MiveZo.Util
                         {
                             for (int i = 0; i < readCount; i++)
                             {
-                                byetList.Add(buffer[i]);
+                                byteList.Add(buffer[i]);
                             }
                             if (callBack != null)
                             {
@@ -104,7 +102,7 @@ namespace MiveZo.Util
                     }
                     // Decoding uses the response charset; the whole body is buffered first so
                     // multibyte characters are never split across chunks.
-                    result = EncodeUtility.GetEncoding(response.CharacterSet).GetString(byetList.ToArray());
+                    result = EncodeUtility.GetEncoding(response.CharacterSet).GetString(byteList.ToArray());
                     invokeResult.UserData = result;
                     // Forces progress to the total so the final callback always reads as complete.
                     invokeResult.Process = invokeResult.TotalProcess;
@@ -141,16 +139,13 @@ namespace MiveZo.Util
             return result;
         }
 
-        static HttpWebRequest CreateRequset(string url)
+        static HttpWebRequest CreateRequest(string url)
         {
-            Thread.CurrentThread.GetHashCode();
-            HttpWebRequest request = System.Net.WebRequest.Create(url) as HttpWebRequest;
-            return request;
+            return System.Net.WebRequest.Create(url) as HttpWebRequest;
         }
         static HttpWebResponse CreateResponse(HttpWebRequest request)
         {
-            HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-            return response;
+            return request.GetResponse() as HttpWebResponse;
         }
         /// <summary>
         /// Unlike Request(url, callBack), errors here always propagate to the caller.
