@@ -23,8 +23,7 @@ namespace MiveZo.Util
         }
         public static FileVersionInfo GetFileVersion(string filePath)
         {
-            FileVersionInfo info = FileVersionInfo.GetVersionInfo(filePath);
-            return info;
+            return FileVersionInfo.GetVersionInfo(filePath);
         }
     }
 }

@@ -76,7 +76,6 @@ namespace MiveZo.Util
         {
             try
             {
-                Encoding.UTF8.GetBytes(xml);
                 using (StringReader sr = new StringReader(xml))
                 {
                     XmlSerializer xmlSer = new XmlSerializer(typeof(T));
