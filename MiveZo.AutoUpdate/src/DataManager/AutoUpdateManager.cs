@@ -225,12 +225,12 @@ namespace MiveZo.DataManager
                 DownloadProductConfig[] dnConfigs = m_configManager.LoadDownloadConfig();
                 InstallProductConfig config;
                 DownloadProductConfig dnConfig;
-                string iVersion;//install version
+                string installVersion;
                 long size;
                 foreach (Product product in products)
                 {
                     config = FindById(configs, product.Id);
-                    dnConfig = FindDownLoadConfigById(dnConfigs, product.Id);
+                    dnConfig = FindDownloadConfigById(dnConfigs, product.Id);
                     if (config == null)
                     {
                         m_checkResult.NewProducts.Add(product);
@@ -241,10 +241,10 @@ namespace MiveZo.DataManager
                         {
                             m_pkgName = product.PackageName;
                         }
-                        iVersion = config.Version;
+                        installVersion = config.Version;
                         if (dnConfig != null && dnConfig.IsCompleted && File.Exists(dnConfig.SavePath) &&
                             VersionUtility.VersionCompare(product.Version, dnConfig.Version) == 0 &&
-                            VersionUtility.VersionCompare(iVersion, dnConfig.Version) < 0)
+                            VersionUtility.VersionCompare(installVersion, dnConfig.Version) < 0)
                         {
                             size = new FileInfo(dnConfig.SavePath).Length;
                             if (!string.IsNullOrEmpty(m_productId))
@@ -277,7 +277,7 @@ namespace MiveZo.DataManager
                             }
                         }
 
-                        if (VersionUtility.VersionCompare(product.Version, iVersion) == 1)
+                        if (VersionUtility.VersionCompare(product.Version, installVersion) == 1)
                         {
                             if (!string.IsNullOrEmpty(m_productId))
                             {
@@ -571,7 +571,7 @@ namespace MiveZo.DataManager
             }
             return config;
         }
-        private DownloadProductConfig FindDownLoadConfigById(DownloadProductConfig[] productConfigs, string id)
+        private DownloadProductConfig FindDownloadConfigById(DownloadProductConfig[] productConfigs, string id)
         {
             DownloadProductConfig config = null;
             if (productConfigs != null)
