@@ -7,7 +7,6 @@ using MiveZo.Data;
 using System.IO;
 using System.Threading;
 using MiveZo.Util;
-using MiveZo;
 namespace MiveZo.Moudle.Update
 {
     internal class AppUpdateManager
@@ -57,7 +56,7 @@ namespace MiveZo.Moudle.Update
             // As the owner, the progress window keeps the upgrade form above it and takes it along
             // when minimized or closed.
             this.m_upgradeForm.Owner = this.m_processForm;
-            this.m_notifyIcon.MouseClick += new MouseEventHandler(this.notifyIcon1_MouseClick);
+            this.m_notifyIcon.MouseClick += new MouseEventHandler(this.m_notifyIcon_MouseClick);
 
             
         }
@@ -65,7 +64,7 @@ namespace MiveZo.Moudle.Update
 
       
 
-        void m_updateManager_CustomInstallProduct(Data.Product product)
+        void m_updateManager_CustomInstallProduct(Product product)
         {
             // The process name here is given without its file extension.
             Process[] processes = Process.GetProcessesByName(SystemConfig.Current.AppName);
@@ -74,7 +73,7 @@ namespace MiveZo.Moudle.Update
             foreach (Process p in processes)
             {
 
-                string startPath = System.IO.Path.GetDirectoryName(p.MainModule.FileName);
+                string startPath = Path.GetDirectoryName(p.MainModule.FileName);
                 // This matches when the startup path begins with the process's directory, ignoring
                 // case. Only the first startPath.Length characters are compared.
                 if (string.Compare(startPath, 0, Application.StartupPath, 0, startPath.Length, true) == 0)
@@ -84,51 +83,40 @@ namespace MiveZo.Moudle.Update
                 }
             }
 
-
+            bool isInstall = true;
+            if (process != null)
             {
-
-                bool isInstall = true;
-                if (process != null)
-                {
-                    DialogResult dr = MsgBoxForm.Show(SystemMsg.AppTitle, string.Format("{0} is running. Do you want to terminate it?", SystemConfig.Current.ProductName));
-                    isInstall = dr == DialogResult.OK;
-                    if (isInstall)
-                    {
-                        process.Kill();
-                        process.WaitForExit();
-                    }
-
-                }
-             
-
-
-                // Reached only when the product is not running or the user agreed to terminate it.
+                isInstall = MsgBoxForm.Show(SystemMsg.AppTitle, string.Format("{0} is running. Do you want to terminate it?", SystemConfig.Current.ProductName)) == DialogResult.OK;
                 if (isInstall)
                 {
-                    // Throws if the package name points outside the cache directory.
-                    string appPath = GetCacheFilePath(product.PackageName);
-                    Process p = System.Diagnostics.Process.Start(appPath);
-                    // Waits until the installer is ready for input before this application exits.
-                    if (p != null)
-                    {
-                        p.WaitForInputIdle();
-                    }
-
-                    // Run on the window thread: exiting from a worker thread can hang in the tray icon.
-                    this.m_processForm.Invoke(new ThreadStart(Application.Exit));
-
-                    return;
+                    process.Kill();
+                    process.WaitForExit();
                 }
             }
 
-
+            // Reached only when the product is not running or the user agreed to terminate it.
+            if (isInstall)
             {
-                // Reached when the user declines to close the running product. The tray icon and
-                // reminder timer stay active instead.
-                this.InitUpdaterLister();
-                this.m_notifyIcon.Visible = true;
-                this.m_notifyIcon.ShowBalloonTip(SHOW_TIMES, SystemMsg.AppTitle, string.Format("{0} is running, click tray icon to view the detail.", SystemMsg.AppTitle), ToolTipIcon.Info);
+                // Throws if the package name points outside the cache directory.
+                string appPath = GetCacheFilePath(product.PackageName);
+                Process p = Process.Start(appPath);
+                // Waits until the installer is ready for input before this application exits.
+                if (p != null)
+                {
+                    p.WaitForInputIdle();
+                }
+
+                // Run on the window thread: exiting from a worker thread can hang in the tray icon.
+                this.m_processForm.Invoke(new ThreadStart(Application.Exit));
+
+                return;
             }
+
+            // Reached when the user declines to close the running product. The tray icon and
+            // reminder timer stay active instead.
+            this.InitUpdaterListener();
+            this.m_notifyIcon.Visible = true;
+            this.m_notifyIcon.ShowBalloonTip(SHOW_TIMES, SystemMsg.AppTitle, string.Format("{0} is running, click tray icon to view the detail.", SystemMsg.AppTitle), ToolTipIcon.Info);
           
         }
 
@@ -171,15 +159,7 @@ namespace MiveZo.Moudle.Update
                     this.m_processForm.Hide();
                     if (this.m_updateManager.CurrentState != ExecutingState.Install)
                     {
-                      if(this.m_background)
-                      {
-                          this.m_notifyIcon.ShowBalloonTip(SHOW_TIMES, SystemMsg.AppTitle, string.Format("{0} is running, click tray icon to view the detail.", SystemMsg.AppTitle), ToolTipIcon.Info);
-                      }
-                      else
-                      {
-                            this.m_notifyIcon.ShowBalloonTip(SHOW_TIMES, SystemMsg.AppTitle, string.Format("{0} is running, click tray icon to view the detail.", SystemMsg.AppTitle), ToolTipIcon.Info);
-                      }
-                        
+                        this.m_notifyIcon.ShowBalloonTip(SHOW_TIMES, SystemMsg.AppTitle, string.Format("{0} is running, click tray icon to view the detail.", SystemMsg.AppTitle), ToolTipIcon.Info);
                     }
                 }
                 else
@@ -262,7 +242,7 @@ namespace MiveZo.Moudle.Update
           
             if (operationType == InstallForm.Operation.Download)
             {
-                this.InitUpdaterLister();
+                this.InitUpdaterListener();
                 m_updateManager.AutoInstall = false;
             }
             else if (operationType == InstallForm.Operation.Install)
@@ -285,7 +265,7 @@ namespace MiveZo.Moudle.Update
             
         }
 
-        private void InitUpdaterLister()
+        private void InitUpdaterListener()
         {
             if (this.m_timer == null)
             {
@@ -341,8 +321,7 @@ namespace MiveZo.Moudle.Update
             this.m_processForm.Invoke(new ThreadStart(
                 delegate()
                 {
-                    bool b = this.m_updateManager.HasUpdate();
-                    if (b)
+                    if (this.m_updateManager.HasUpdate())
                     {
                         this.m_processForm.OperationType = ProcessForm.Operation.Download;
                         // Operation.Download is set before the install dialog so a later minimize
@@ -352,7 +331,6 @@ namespace MiveZo.Moudle.Update
                     }
                     else
                     {
-                        string msg = null;
                         if (!string.IsNullOrEmpty(this.m_updateManager.PkgName))
                         {
                             try
@@ -365,10 +343,9 @@ namespace MiveZo.Moudle.Update
 
                             }
                         }
-                        msg = string.Format("The version ({0}) of {1} is the current version.",SystemConfig.Current.Version,SystemConfig.Current.ProductName);
                         this.m_processForm.ButtonText = "OK";
                         this.m_processForm.ProcessBarVisible = false;
-                        this.m_processForm.Msg = msg;
+                        this.m_processForm.Msg = string.Format("The version ({0}) of {1} is the current version.",SystemConfig.Current.Version,SystemConfig.Current.ProductName);
                         
                     }
 
@@ -502,7 +479,7 @@ namespace MiveZo.Moudle.Update
             }
         }
 
-        private void notifyIcon1_MouseClick(object sender, MouseEventArgs e)
+        private void m_notifyIcon_MouseClick(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Left)
             {
