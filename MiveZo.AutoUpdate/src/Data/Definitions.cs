@@ -1,5 +1,3 @@
-using MiveZo.Data;
-
 namespace MiveZo.Data
 {
     /// <summary>
